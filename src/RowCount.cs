@@ -45,9 +45,8 @@ namespace QuavoVel
             dataSource = args[1].Trim();
             tableName = args[2].Trim().ToUpper();
 
-            // Error codes are read only when exactly four arguments are given, so any extra
-            // argument drops them.
-            if (args.Length == 4) {
+            // The fourth argument holds the allowed error codes; further arguments stay unused.
+            if (args.Length > 3) {
                 string[] tempErrorCodes = args[3].Split(',');
                 foreach (string s in tempErrorCodes) {
                     // Duplicate codes are skipped so each value is bound only once.
@@ -59,7 +58,7 @@ namespace QuavoVel
 
             // The configuration file is expected next to the executable.
             string configurationDirectory = new FileInfo(Assembly.GetEntryAssembly().Location).Directory.ToString();
-            configurationPath = configurationDirectory + "\\EPBatchFacility.xml";
+            configurationPath = Path.Combine(configurationDirectory, "EPBatchFacility.xml");
         }
 
         private int GetCount()
