@@ -46,8 +46,10 @@ namespace QuavoVel
             tableName = args[2].Trim().ToUpper();
 
             // The fourth argument holds the allowed error codes; further arguments stay unused.
+            // Empty entries are dropped: Oracle binds an empty string as NULL, and NOT IN with a
+            // NULL would count no rows.
             if (args.Length > 3) {
-                string[] tempErrorCodes = args[3].Split(',');
+                string[] tempErrorCodes = args[3].Split(',', StringSplitOptions.RemoveEmptyEntries);
                 foreach (string s in tempErrorCodes) {
                     // Duplicate codes are skipped so each value is bound only once.
                     if (!allowedErrorCodes.Contains(s)) {

@@ -76,6 +76,11 @@ namespace QuavoVel.Tests
             (code, output) = Run("SCOTT", "test.db", "ERRORS", "E1", "E3");
             Assert.Equal(1, code);
             Assert.Equal("Errors with code [E1] are being ignored\nERRORS row count is 2", output.Trim());
+
+            // An empty entry is no code.
+            (code, output) = Run("SCOTT", "test.db", "ERRORS", "E1,");
+            Assert.Equal(1, code);
+            Assert.Equal("Errors with code [E1] are being ignored\nERRORS row count is 2", output.Trim());
         }
 
         [Fact]
