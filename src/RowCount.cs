@@ -29,11 +29,11 @@ namespace QuavoVel
         private readonly string configurationPath = String.Empty;
         private readonly string dataSource = String.Empty;
         private readonly string login = String.Empty;
-               /// <summary>
-               /// This is static so Main can still print it after construction or the query fails;
-               /// it stays empty when fewer than three arguments are given.
-               /// </summary>
-               private static string tableName = String.Empty;
+        /// <summary>
+        /// This is static so Main can still print it after construction or the query fails;
+        /// it stays empty when fewer than three arguments are given.
+        /// </summary>
+        private static string tableName = String.Empty;
 
         /// <summary>
         /// see the arguments below
@@ -120,7 +120,7 @@ namespace QuavoVel
                     // CANNOT_DETERMINE.
                     ret = Convert.ToInt32(temp);
                 }
-        }
+            }
             catch (Exception e) {
                 System.Console.WriteLine(e.Message);
                 ret = (int)ReturnCode.CANNOT_DETERMINE;
