@@ -69,11 +69,11 @@ namespace QuavoVel
 
             ConfigurationManager configurationManager = ConfigurationManager.Instance;
             configurationManager.Initialize(configurationPath);
-            string lookup = configurationManager.PasswordForKey(login, login);
+            string password = configurationManager.PasswordForKey(login, login);
 
-            string connectThis = String.Format("Data Source={0};User ID={1};Password={2}", dataSource, login, lookup);
+            string connectionString = String.Format("Data Source={0};User ID={1};Password={2}", dataSource, login, password);
 
-            OracleConnection dbConnect = new OracleConnection(connectThis);
+            OracleConnection dbConnect = new OracleConnection(connectionString);
 
             try
             {
@@ -112,13 +112,13 @@ namespace QuavoVel
 
                 dbCmd.CommandText = "SELECT COUNT(*) FROM " + tableName + whereToSkip;
 
-                object temp = dbCmd.ExecuteScalar();
+                object result = dbCmd.ExecuteScalar();
 
-                if (temp != null)
+                if (result != null)
                 {
                     // A count above int.MaxValue throws here, and the catch turns it into
                     // CANNOT_DETERMINE.
-                    ret = Convert.ToInt32(temp);
+                    ret = Convert.ToInt32(result);
                 }
             }
             catch (Exception e) {
