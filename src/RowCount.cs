@@ -49,8 +49,7 @@ namespace QuavoVel
             // Empty entries are dropped: Oracle binds an empty string as NULL, and NOT IN with a
             // NULL would count no rows.
             if (args.Length > 3) {
-                string[] tempErrorCodes = args[3].Split(',', StringSplitOptions.RemoveEmptyEntries);
-                foreach (string s in tempErrorCodes) {
+                foreach (string s in args[3].Split(',', StringSplitOptions.RemoveEmptyEntries)) {
                     // Duplicate codes are skipped so each value is bound only once.
                     if (!allowedErrorCodes.Contains(s)) {
                         allowedErrorCodes.Add(s);
